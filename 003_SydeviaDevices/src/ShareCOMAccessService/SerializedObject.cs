@@ -1,0 +1,30 @@
+using System;
+
+namespace Sydevia.Devices.ShareCOMAccessService
+{
+    [Serializable]
+    public class SerializedObject
+    {
+        byte[] _data;
+        public SerializedObject(object some)
+        { 
+        }
+
+        public object Data
+        {
+            get
+            {
+                if (_data != null)
+                {
+                    System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                    System.IO.MemoryStream ms = new System.IO.MemoryStream(_data);
+                    return (object)formatter.Deserialize(ms);
+                    
+                }
+                return null;
+            }
+        }
+
+    }
+
+}
