@@ -78,18 +78,19 @@ namespace Sydevia.Devices.CrossBoardLib
                     {
                         try
                         {
-                            // Only subkeys named "Device<address>" are considered.
+                            // Only subkeys named "Device<address>" are considered, in any case
+                            // (registry names are case-insensitive; Mono lists them in lower case).
                             String[] Devices = key.GetSubKeyNames();
                             foreach (String item in Devices)
                             {
-                                if (item.StartsWith("Device"))
+                                if (item.StartsWith("Device", StringComparison.OrdinalIgnoreCase))
                                 {
                                     RegistryKey key_device = Registry.LocalMachine.OpenSubKey(
                                         @"SOFTWARE\SydeVia\CrossBoard\" + item, false);
                                     // The suffix must parse as a byte (0–255). Otherwise the
                                     // exception reaches the outer catch and ends the scan,
                                     // returning only what was collected so far.
-                                    byte device_address = byte.Parse(item.Replace("Device", ""));
+                                    byte device_address = byte.Parse(item.Substring("Device".Length));
                                     String[] name_values = key_device.GetValueNames();
                                     foreach (String name_value in name_values)
                                     {
@@ -692,7 +693,7 @@ namespace Sydevia.Devices.CrossBoardLib
         {
             get
             {
-                return BaudRate;
+                return base.BaudRate;
             }
         }
 

@@ -46,9 +46,8 @@ namespace Sydevia.Devices.CrossBoardLib
                                try
                                {
                                    _device.ResetTable();
-                                   // The grid is emptied first because LoadData only appends
-                                   // properties; without this the reset values would follow the
-                                   // old ones.
+                                   // The grid is emptied first, so that a failed reload leaves
+                                   // no values from before the reset on show.
                                    propertyGridEx1.Item.Clear();
                                    System.Threading.Thread.Sleep(10);
                                    LoadData();
@@ -114,7 +113,8 @@ namespace Sydevia.Devices.CrossBoardLib
                 }
 
                 // Only row 0 is used. Column names end in "(n)" with the field index, and the
-                // change handler parses that suffix back.
+                // change handler parses that suffix back. The fields shown before are replaced.
+                this.propertyGridEx1.Item.Clear();
                 foreach(DataColumn column in _table.Columns)
                 {
                     PropertyGridEx.CustomProperty _property = new PropertyGridEx.CustomProperty(column.ColumnName, _table.Rows[0][column],

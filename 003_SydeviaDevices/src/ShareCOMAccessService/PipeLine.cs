@@ -50,7 +50,7 @@ namespace Sydevia.Devices.ShareCOMAccessService
 
         public void Stop()
         {
-
+            this.isWork = false;
         }
 
 

@@ -8,6 +8,13 @@ namespace Sydevia.Devices.ShareCOMAccessService
         byte[] _data;
         public SerializedObject(object some)
         { 
+            if (some != null)
+            {
+                System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                System.IO.MemoryStream ms = new System.IO.MemoryStream();
+                formatter.Serialize(ms, some);
+                _data = ms.ToArray();
+            }
         }
 
         public object Data

@@ -28,7 +28,7 @@ namespace Sydevia.Devices.ShareCOMAccessService
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();
-            this.ServiceName = "Service1";
+            this.ServiceName = "ShareCOMAccessService";
         }
 
         #endregion
@@ -49,6 +49,8 @@ namespace Sydevia.Devices.ShareCOMAccessService
         protected override void OnStop()
         {
             _Cross_Board_Host.Close();
+            foreach (PipeLine pipe in ShareObjects.PipeLines.Values)
+                pipe.Stop();
         }
     }
 }

@@ -171,7 +171,8 @@ namespace Sydevia.Devices.ShareCOMAccessService
         {
             lock (ShareObjects._locker)
             {
-                
+                if (isSaveSettings)
+                    ((Common.IDeviceSettings)GetDevice(type, parms)).SaveCurrentSettings();
                 if (!ShareObjects.Ports.ContainsKey(parms.PortNumber))
                 {
                     object dev = GetDevice(type,parms);
