@@ -191,6 +191,7 @@ namespace Sydevia.Tests
             using (Service service = new Service())
             {
                 Assert.NotNull(service.Client.GetRegisteredDevices(DType.RELEMODULE));
+                service.Client.Connect(DType.CROSSBOARD, ServiceWithBoards.Params(9, 1), false);
                 service.Dispose();
                 Assert.True(service.Process.HasExited);
                 Assert.Throws<EndpointNotFoundException>(() => service.Client.GetRegisteredDevices(DType.RELEMODULE));
