@@ -85,6 +85,8 @@ namespace Sydevia.Tests
             bcd.SetDateTime(date);
             Assert.True(bcd.SetBCD(bcd.GetBCD(), 0, 8));
             Assert.Equal("2024-03-05 14:07:09", bcd.ToString());
+            bcd.SetNull();
+            Assert.All(bcd.GetBCD(), b => Assert.Equal(0, b));
         }
 
         [Fact]

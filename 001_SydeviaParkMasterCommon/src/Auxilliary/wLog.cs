@@ -31,7 +31,7 @@ namespace Sydevia.ParkMaster.Common.Auxilliary
 				{
 					text = text + buffer[i].ToString("X").PadLeft(2, '0') + " ";
 				}
-				Trace.Assert(true, prefix, text);
+				Trace.WriteLine(text, prefix);
 				if (d != null)
 				{
 					d(this, prefix, buffer);

@@ -14,6 +14,7 @@ namespace Sydevia.ParkMaster.Common.Compat
 		{
 			isnull = true;
 			Datetime = null;
+			value = Converter.CardDateMin;
 		}
 
 		public bool SetBCD(byte[] block, int startindex, int size)

@@ -84,13 +84,15 @@ namespace Sydevia.ParkMaster.Common.Components
 		public static string ShowBox(string header)
 		{
 
-			MyInputBox myInputBox = new MyInputBox();
-			myInputBox.Text = header;
-			myInputBox.Left = (Screen.PrimaryScreen.Bounds.Width - myInputBox.Width) / 2;
-			myInputBox.Top = (Screen.PrimaryScreen.Bounds.Height - myInputBox.Height) / 2;
-			if (myInputBox.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+			using (MyInputBox myInputBox = new MyInputBox())
 			{
-				return myInputBox.result;
+				myInputBox.Text = header;
+				myInputBox.Left = (Screen.PrimaryScreen.Bounds.Width - myInputBox.Width) / 2;
+				myInputBox.Top = (Screen.PrimaryScreen.Bounds.Height - myInputBox.Height) / 2;
+				if (myInputBox.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+				{
+					return myInputBox.result;
+				}
 			}
 			return "";
 		}
