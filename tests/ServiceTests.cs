@@ -167,6 +167,7 @@ namespace Sydevia.Tests
             Assert.NotEmpty(missing.ErrorDescription);
 
             Assert.True(_client.DoDeviceOperation(board, "PressPCButton", Args(PCButton.REBOOT)).isSuccess);
+            Assert.Throws<FaultException<ExceptionDetail>>(() => _client.DoDeviceOperation(board, "ReadTableField", Args(new Version(1, 2))));
             Assert.True((bool)_client.DoDeviceOperation(board, "LastResult", null).Ret_Value);
         }
 

@@ -80,11 +80,19 @@ namespace Sydevia.Devices.ShareCOMAccessService
                     _qUery._event = new AutoResetEvent(false);
 
 
-                    q_queries.Enqueue(_qUery);
+                    lock (_locker)
+                    {
+                        q_queries.Enqueue(_qUery);
+                    }
 
                     if (_qUery._event.WaitOne(30000))
                     {
-                        results.TryGetValue(_qUery.QGuid, out result);
+                        lock (_locker)
+                        {
+                            results.TryGetValue(_qUery.QGuid, out result);
+                            results.Remove(_qUery.QGuid);
+                        }
+                        _qUery._event.Close();
                     }
                 }
             
@@ -111,7 +119,11 @@ namespace Sydevia.Devices.ShareCOMAccessService
                 if (q_queries.Count > 0)
                 {
                     
-                    QueryCommand qComm = q_queries.Dequeue();
+                    QueryCommand qComm;
+                    lock (_locker)
+                    {
+                        qComm = q_queries.Dequeue();
+                    }
 
                     OperationResult result = new OperationResult();
                     try
@@ -123,6 +135,10 @@ namespace Sydevia.Devices.ShareCOMAccessService
                             MethodInfo mi = qComm.driver.Drv.GetType().GetMethod(qComm.command);
                             retVal = mi.Invoke(qComm.driver.Drv, qComm._params);
                             isFunctionResult = true;
+                        }
+                        catch (TargetInvocationException e)
+                        {
+                            throw e.InnerException;
                         }
                         catch (Exception)
                         {
@@ -153,7 +169,10 @@ namespace Sydevia.Devices.ShareCOMAccessService
                         result.DriverException = e;
                     }
                     
-                    results.Add(qComm.QGuid, result);
+                    lock (_locker)
+                    {
+                        results.Add(qComm.QGuid, result);
+                    }
                     qComm._event.Set();
                 }
                 Thread.Sleep(2);

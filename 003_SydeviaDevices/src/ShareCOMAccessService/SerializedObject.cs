@@ -24,6 +24,7 @@ namespace Sydevia.Devices.ShareCOMAccessService
                 if (_data != null)
                 {
                     System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                    formatter.Binder = new ParamsBinder();
                     System.IO.MemoryStream ms = new System.IO.MemoryStream(_data);
                     return (object)formatter.Deserialize(ms);
                     
@@ -32,6 +33,22 @@ namespace Sydevia.Devices.ShareCOMAccessService
             }
         }
 
+    }
+
+    /// <summary>
+    /// The data comes from remote callers: only numbers, strings, enums, this program's own types
+    /// and arrays of them are read back.
+    /// </summary>
+    class ParamsBinder : System.Runtime.Serialization.SerializationBinder
+    {
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            Type type = Type.GetType(typeName + ", " + assemblyName, true);
+            Type item = type.IsArray ? type.GetElementType() : type;
+            if (item.IsPrimitive || item.IsEnum || item == typeof(string) || item.Assembly.GetName().Name.StartsWith("Sydevia."))
+                return type;
+            throw new System.Runtime.Serialization.SerializationException("Недопустимый тип параметра: " + type.FullName);
+        }
     }
 
 }

@@ -243,7 +243,7 @@ namespace Sydevia.Devices.ShareCOMAccessService
                         {
                             res = _pipe.DoOperation(ShareObjects.Ports[parms.PortNumber][parms.DeviceAddress], "Test", null);
                         }
-                        return (res != null) ? (bool)res.Ret_Value : false;
+                        return (res != null && res.Ret_Value != null) ? (bool)res.Ret_Value : false;
                     }
                     else
                     {
@@ -256,7 +256,7 @@ namespace Sydevia.Devices.ShareCOMAccessService
                         d_driver.type = type;
                         OperationResult res = null;
                         res = _pipe.DoOperation(d_driver, "Test", null);
-                        return (res != null) ? (bool)res.Ret_Value : false;
+                        return (res != null && res.Ret_Value != null) ? (bool)res.Ret_Value : false;
                     }
 
                     
@@ -302,13 +302,15 @@ namespace Sydevia.Devices.ShareCOMAccessService
 
         public OperationResult DoDeviceOperation(Guid device, string op, SerializedObject[] _params)
         {
+            PipeLine _pipe;
             lock (ShareObjects._locker)
             {
-                OperationResult res = ShareObjects.PipeLines[device].DoOperation(device, op, DeserializeParams(_params));
-                if (res == null)
-                    throw new Exception("Операция не вернула результат");
-                return res;
+                _pipe = ShareObjects.PipeLines[device];
             }
+            OperationResult res = _pipe.DoOperation(device, op, DeserializeParams(_params));
+            if (res == null)
+                throw new Exception("Операция не вернула результат");
+            return res;
         }
     }
 }
