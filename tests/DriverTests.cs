@@ -111,6 +111,14 @@ namespace Sydevia.Tests
                 table.Columns.Cast<System.Data.DataColumn>().Select(c => c.DataType));
             Assert.Equal(new object[] { (short)120, (byte)5, (byte)3, 600, "PARKING" }, table.Rows[0].ItemArray);
 
+            // A two-byte field holding 40000 comes back whole, as the short that writes it back.
+            board.WriteTableField(1, 0, 0, unchecked((short)40000));
+            Assert.Equal(unchecked((short)40000), board.GetCrossBoardTable(1).Rows[0][0]);
+            Assert.True(board.LastResult);
+            // The board has no table 2.
+            Assert.Null(board.GetCrossBoardTable(2));
+            Assert.False(board.LastResult);
+
             DrvCrossBoard none = Board(9);
             Assert.Null(none.GetCrossBoardTable(1));
             Assert.False(none.LastResult);

@@ -74,8 +74,11 @@ namespace Sydevia.Tests
             Press(grid, "Загрузить");
             Assert.Equal(new object[] { (short)120, (byte)9, (byte)3, 600, "EXIT" }, Values(grid));
 
+            Edit(grid, "Reboot_Count(2)", (byte)7);
             Press(grid, "Начальные значения");
             Assert.Equal(new object[] { (short)120, (byte)5, (byte)3, 600, "PARKING" }, Values(grid));
+            Press(grid, "Сохранить");
+            Assert.Equal((byte)3, board.ReadTableField(1, 0, 2));
         }
 
         [Fact]

@@ -112,6 +112,7 @@ namespace Sydevia.Devices.CrossBoardLib
                                             }
                                         }
                                     }
+                                    key_device.Close();
                                 }
                             }
                         }
@@ -154,7 +155,7 @@ namespace Sydevia.Devices.CrossBoardLib
                 _LastResult = false;
                 _OpenPort();
                 Type _type = _GetFieldType(tableNum, tableField);
-                return _GetFieldValue(tableNum, tableField, _type);
+                return _GetFieldValue(tableNum, tableRow, tableField, _type);
             }
             catch
             {
@@ -202,10 +203,10 @@ namespace Sydevia.Devices.CrossBoardLib
         }
 
         /// <summary>
-        /// Request layout: table number, two row bytes (zero here) and the field index. The value
-        /// starts at offset 6 of the answer.
+        /// Request layout: table number, two row bytes and the field index. The value starts at
+        /// offset 6 of the answer.
         /// </summary>
-        private Object _GetFieldValue(byte num, int i, Type _type)
+        private Object _GetFieldValue(byte num, short row, int i, Type _type)
         {
             Object _value;
             const byte cmd = 11;
@@ -214,6 +215,7 @@ namespace Sydevia.Devices.CrossBoardLib
             byte[] data = new byte[4];
             data[0] = num;
             data[3] = (byte)i;
+            Array.Copy(BitConverter.GetBytes(row), 0, data, 1, 2);
 
             if (_DoCommand(cmd, data, out answer))
             {
@@ -273,7 +275,7 @@ namespace Sydevia.Devices.CrossBoardLib
                 _OpenPort();
 
                 byte[] answer;
-                byte[] data = new byte[] { 1 };
+                byte[] data = new byte[] { num };
                 if (_DoCommand(cmdGetOpDesc, data, out answer,50))
                 {
                     String name = System.Text.Encoding.Default.GetString(answer, 6, 40).Trim();
@@ -320,11 +322,11 @@ namespace Sydevia.Devices.CrossBoardLib
                             }
                             else if (_table.Columns[i].DataType == typeof(short))
                             {
-                                _d = BitConverter.ToUInt16(answerV, 6);
+                                _d = BitConverter.ToInt16(answerV, 6);
                             }
                             else if (_table.Columns[i].DataType == typeof(Int32))
                             {
-                                _d = BitConverter.ToUInt32(answerV, 6);
+                                _d = BitConverter.ToInt32(answerV, 6);
                             }
                             else if (_table.Columns[i].DataType == typeof(byte))
                             {
@@ -383,12 +385,13 @@ namespace Sydevia.Devices.CrossBoardLib
         {
             try
             {
-                _LastResult = true;
+                _LastResult = false;
                 DeviceInfo di;
                 if (GetDeviceType(out di))
                 {
                     if (di.name=="Cross_CUBE" || di.name =="Cross_USB")
                     {
+                        _LastResult = true;
                         return true;
                     }
                 }

@@ -46,6 +46,9 @@ namespace Sydevia.Devices.CrossBoardLib
                                try
                                {
                                    _device.ResetTable();
+                                   // Edits made before the reset are dropped, so that Save does
+                                   // not write them back over the defaults.
+                                   _changes.Clear();
                                    // The grid is emptied first, so that a failed reload leaves
                                    // no values from before the reset on show.
                                    propertyGridEx1.Item.Clear();
