@@ -6,21 +6,7 @@ namespace Sydevia.ParkMaster.Common.Auxilliary
 
 	public class wLog
 	{
-		private ByteEventHandler d;
-
-		public event ByteEventHandler OnBytes
-		{
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			add
-			{
-				d = (ByteEventHandler)System.Delegate.Combine(d, value);
-			}
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			remove
-			{
-				d = (ByteEventHandler)System.Delegate.Remove(d, value);
-			}
-		}
+		public event ByteEventHandler OnBytes;
 
 		public string WriteBytes(string prefix, byte[] buffer, int Len, bool isNewLn)
 		{
@@ -32,9 +18,9 @@ namespace Sydevia.ParkMaster.Common.Auxilliary
 					text = text + buffer[i].ToString("X").PadLeft(2, '0') + " ";
 				}
 				Trace.WriteLine(text, prefix);
-				if (d != null)
+				if (OnBytes != null)
 				{
-					d(this, prefix, buffer);
+					OnBytes(this, prefix, buffer);
 				}
 			}
 			catch

@@ -29,7 +29,7 @@ namespace Sydevia.ParkMaster.Common.Compat
 
 		public static readonly DateTime CardDateMin = new DateTime(CardYearMin, 1, 1, 0, 0, 0, 0);
 
-		private static readonly byte[] d1 = new byte[24]
+		private static readonly byte[] desKey = new byte[24]
 		{
 			1,
 			2,
@@ -57,7 +57,7 @@ namespace Sydevia.ParkMaster.Common.Compat
 			24
 		};
 
-		private static readonly byte[] d2 = new byte[8]
+		private static readonly byte[] desIV = new byte[8]
 		{
 			1,
 			2,
@@ -76,17 +76,17 @@ namespace Sydevia.ParkMaster.Common.Compat
 
 		public static short BCDToShort(int start, byte[] data)
 		{
-			short num = (short)BCDToInt(data[start]);
-			short num2 = (short)BCDToInt(data[start + 1]);
-			return (short)(num * 100 + num2);
+			short hundreds = (short)BCDToInt(data[start]);
+			short units = (short)BCDToInt(data[start + 1]);
+			return (short)(hundreds * 100 + units);
 		}
 
 		public static void ShortToBCD(short value, int start, byte[] data)
 		{
-			int num = value / 100;
-			int value2 = value - num * 100;
-			data[start] = IntToBCD(num);
-			data[start + 1] = IntToBCD(value2);
+			int hundreds = value / 100;
+			int units = value - hundreds * 100;
+			data[start] = IntToBCD(hundreds);
+			data[start + 1] = IntToBCD(units);
 		}
 
 		public static void WriteShortToStream(Stream stream, short b)
@@ -98,9 +98,9 @@ namespace Sydevia.ParkMaster.Common.Compat
 		public static byte Xor(byte[] message)
 		{
 			byte b = message[0];
-			for (uint num = 1u; num < message.Length - 1; num++)
+			for (int i = 1; i < message.Length - 1; i++)
 			{
-				b ^= message[num];
+				b ^= message[i];
 			}
 			return b;
 		}
@@ -117,7 +117,7 @@ namespace Sydevia.ParkMaster.Common.Compat
 			{
 				return;
 			}
-			byte[] array = new byte[8]
+			byte[] masks = new byte[8]
 			{
 				1,
 				2,
@@ -128,16 +128,16 @@ namespace Sydevia.ParkMaster.Common.Compat
 				64,
 				128
 			};
-			if ((data[start] & array[index]) == array[index])
+			if ((data[start] & masks[index]) == masks[index])
 			{
 				if (!value)
 				{
-					data[start] -= array[index];
+					data[start] -= masks[index];
 				}
 			}
 			else if (value)
 			{
-				data[start] += array[index];
+				data[start] += masks[index];
 			}
 		}
 
@@ -154,7 +154,7 @@ namespace Sydevia.ParkMaster.Common.Compat
 		{
 			MemoryStream memoryStream = new MemoryStream();
 			CryptoStream cryptoStream = new CryptoStream(memoryStream, new TripleDESCryptoServiceProvider()
-				.CreateEncryptor(d1, d2), CryptoStreamMode.Write);
+				.CreateEncryptor(desKey, desIV), CryptoStreamMode.Write);
 			new BinaryWriter(cryptoStream).Write(data);
 			cryptoStream.Close();
 			memoryStream.Close();
@@ -165,7 +165,7 @@ namespace Sydevia.ParkMaster.Common.Compat
 		{
 			MemoryStream memoryStream = new MemoryStream();
 			CryptoStream cryptoStream = new CryptoStream(memoryStream, new TripleDESCryptoServiceProvider()
-				.CreateEncryptor(d1, d2), CryptoStreamMode.Write);
+				.CreateEncryptor(desKey, desIV), CryptoStreamMode.Write);
 			new BinaryWriter(cryptoStream).Write(data);
 			cryptoStream.Close();
 			memoryStream.Close();
@@ -176,14 +176,13 @@ namespace Sydevia.ParkMaster.Common.Compat
 		{
 			MemoryStream input = new MemoryStream(arr, 0, 16);
 			CryptoStream cryptoStream = new CryptoStream(input, new TripleDESCryptoServiceProvider()
-				.CreateDecryptor(d1, d2), CryptoStreamMode.Read);
+				.CreateDecryptor(desKey, desIV), CryptoStreamMode.Read);
 			BinaryReader binaryReader = new BinaryReader(cryptoStream);
-			ulong num = 0uL;
-			num = binaryReader.ReadUInt64();
+			ulong result = binaryReader.ReadUInt64();
 			binaryReader.Close();
 			cryptoStream.Close();
 			input.Close();
-			return num;
+			return result;
 		}
 
 		public static DateTime BytesToDate(int start, byte[] data)
@@ -247,16 +246,16 @@ namespace Sydevia.ParkMaster.Common.Compat
 
 		public static void DateToBytes(DateTime value, int start, byte[] data)
 		{
-			int val;
+			int dayOfWeek;
 			if (value.DayOfWeek == DayOfWeek.Sunday)
 			{
-				val = 7;
+				dayOfWeek = 7;
 			}
 			else
 			{
-				val = (int)value.DayOfWeek;
+				dayOfWeek = (int)value.DayOfWeek;
 			}
-			int val2 = (!TimeZone.CurrentTimeZone.IsDaylightSavingTime(value)) ? 1 : 0;
+			int winterTime = (!TimeZone.CurrentTimeZone.IsDaylightSavingTime(value)) ? 1 : 0;
 			if (DateTime.Compare(value, CardDateMin) > 0)
 			{
 				byte[] array = new byte[8]
@@ -264,11 +263,11 @@ namespace Sydevia.ParkMaster.Common.Compat
 					IntToBCD(value.Second),
 					IntToBCD(value.Minute),
 					IntToBCD(value.Hour),
-					IntToBCD(val),
+					IntToBCD(dayOfWeek),
 					IntToBCD(value.Day),
 					IntToBCD(value.Month),
 					IntToBCD(value.Year),
-					IntToBCD(val2)
+					IntToBCD(winterTime)
 				};
 				array.CopyTo(data, start);
 			}
@@ -324,19 +323,18 @@ namespace Sydevia.ParkMaster.Common.Compat
 		private static byte IntToBCD(int value)
 		{
 			value -= value / 100 * 100;
-			byte b = (byte)(value / 10);
-			byte b2 = (byte)(value - b * 10);
-			return (byte)(b2 + (b << 4));
+			byte tens = (byte)(value / 10);
+			byte units = (byte)(value - tens * 10);
+			return (byte)(units + (tens << 4));
 		}
 
 		public static void SetELcash(long value, short start, byte[] data)
 		{
-			uint value4 = 4278255360u;
 			System.Collections.Generic.List<byte> list = new System.Collections.Generic.List<byte>(16);
 			list.AddRange(BitConverter.GetBytes(value));
 			list.AddRange(BitConverter.GetBytes(~value));
 			list.AddRange(BitConverter.GetBytes(value));
-			list.AddRange(BitConverter.GetBytes(value4));
+			list.AddRange(BitConverter.GetBytes(0xFF00FF00u));
 			list.CopyTo(data, start);
 		}
 
@@ -348,22 +346,21 @@ namespace Sydevia.ParkMaster.Common.Compat
 		public static void StringToBytes(string value, int start, int end, byte[] data)
 		{
 			Array.Clear(data, start, end - start + 1);
-			byte[] array = StringToBytes(value);
-			byte[] array2 = new byte[end - start + 1];
-			if (array.Length < array2.Length)
+			byte[] bytes = StringToBytes(value);
+			byte[] field = new byte[end - start + 1];
+			if (bytes.Length < field.Length)
 			{
-				array.CopyTo(array2, 0);
+				bytes.CopyTo(field, 0);
 			}
 			else
 			{
-				Array.Copy(array, 0, array2, 0, end - start + 1);
+				Array.Copy(bytes, 0, field, 0, end - start + 1);
 			}
-			Array.Copy(array2, 0, data, start, end - start + 1);
+			Array.Copy(field, 0, data, start, end - start + 1);
 		}
 
 		public static string SummaToString(int source, int rod, string word1, string word2To4, string word5To10)
 		{
-
 			string result;
 			if (source == 0)
 			{
@@ -372,8 +369,7 @@ namespace Sydevia.ParkMaster.Common.Compat
 			else
 			{
 				int tempValue = source;
-				string text = "";
-				text = SummaStringThree(text, ref tempValue, rod, word1, word2To4, word5To10);
+				string text = SummaStringThree("", ref tempValue, rod, word1, word2To4, word5To10);
 				if (tempValue != 0)
 				{
 					text = SummaStringThree(text, ref tempValue, 2, "тысяча", "тысячи", "тысяч");
@@ -393,10 +389,8 @@ namespace Sydevia.ParkMaster.Common.Compat
 
 		private static string SummaStringThree(string summa, ref int tempValue, int rod, string w1, string w2To4, string w5To10)
 		{
-			string text = string.Empty;
-			string text2 = string.Empty;
-
-	
+			string tens = string.Empty;
+			string hundreds = string.Empty;
 			int num = tempValue % 1000;
 			tempValue /= 1000;
 			if (num == 0)
@@ -407,109 +401,109 @@ namespace Sydevia.ParkMaster.Common.Compat
 				}
 				return summa;
 			}
-			string text3 = w5To10;
+			string word = w5To10;
 			switch (num / 100)
 			{
 				case 0:
-					text2 = "";
+					hundreds = "";
 					break;
 				case 1:
-					text2 = "сто ";
+					hundreds = "сто ";
 					break;
 				case 2:
-					text2 = "двести ";
+					hundreds = "двести ";
 					break;
 				case 3:
-					text2 = "триста ";
+					hundreds = "триста ";
 					break;
 				case 4:
-					text2 = "четыреста ";
+					hundreds = "четыреста ";
 					break;
 				case 5:
-					text2 = "пятьсот ";
+					hundreds = "пятьсот ";
 					break;
 				case 6:
-					text2 = "шестьсот ";
+					hundreds = "шестьсот ";
 					break;
 				case 7:
-					text2 = "семьсот ";
+					hundreds = "семьсот ";
 					break;
 				case 8:
-					text2 = "восемьсот ";
+					hundreds = "восемьсот ";
 					break;
 				case 9:
-					text2 = "девятьсот ";
+					hundreds = "девятьсот ";
 					break;
 			}
 			num %= 100;
-			int val = num / 10;
-			string text4 = "";
-			switch (val)
+			int tensDigit = num / 10;
+			string units = "";
+			switch (tensDigit)
 			{
 				case 0:
-					text = "";
+					tens = "";
 					break;
 				case 1:
 					switch (num)
 					{
 						case 10:
-							text = "десять ";
+							tens = "десять ";
 							break;
 						case 11:
-							text = "одиннадцать ";
+							tens = "одиннадцать ";
 							break;
 						case 12:
-							text = "двенадцать ";
+							tens = "двенадцать ";
 							break;
 						case 13:
-							text = "тринадцать ";
+							tens = "тринадцать ";
 							break;
 						case 14:
-							text = "четырнадцать ";
+							tens = "четырнадцать ";
 							break;
 						case 15:
-							text = "пятнадцать ";
+							tens = "пятнадцать ";
 							break;
 						case 16:
-							text = "шестнадцать ";
+							tens = "шестнадцать ";
 							break;
 						case 17:
-							text = "семнадцать ";
+							tens = "семнадцать ";
 							break;
 						case 18:
-							text = "восемнадцать ";
+							tens = "восемнадцать ";
 							break;
 						case 19:
-							text = "девятнадцать ";
+							tens = "девятнадцать ";
 							break;
 					}
 					break;
 				case 2:
-					text = "двадцать ";
+					tens = "двадцать ";
 					break;
 				case 3:
-					text = "тридцать ";
+					tens = "тридцать ";
 					break;
 				case 4:
-					text = "сорок ";
+					tens = "сорок ";
 					break;
 				case 5:
-					text = "пятьдесят ";
+					tens = "пятьдесят ";
 					break;
 				case 6:
-					text = "шестьдесят ";
+					tens = "шестьдесят ";
 					break;
 				case 7:
-					text = "семьдесят ";
+					tens = "семьдесят ";
 					break;
 				case 8:
-					text = "восемьдесят ";
+					tens = "восемьдесят ";
 					break;
 				case 9:
-					text = "девяносто ";
+					tens = "девяносто ";
 					break;
 			}
-			if (val != 1)
+			if (tensDigit != 1)
 			{
 				switch (num % 10)
 				{
@@ -517,55 +511,55 @@ namespace Sydevia.ParkMaster.Common.Compat
 						switch (rod)
 						{
 							case 1:
-								text4 = "один ";
+								units = "один ";
 								break;
 							case 2:
-								text4 = "одна ";
+								units = "одна ";
 								break;
 							case 3:
-								text4 = "одно ";
+								units = "одно ";
 								break;
 						}
-						text3 = w1;
+						word = w1;
 						break;
 					case 2:
 						switch (rod)
 						{
 							case 2:
-								text4 = "две ";
+								units = "две ";
 								break;
 							default:
-								text4 = "два ";
+								units = "два ";
 								break;
 						}
-						text3 = w2To4;
+						word = w2To4;
 						break;
 					case 3:
-						text4 = "три ";
-						text3 = w2To4;
+						units = "три ";
+						word = w2To4;
 						break;
 					case 4:
-						text4 = "четыре ";
-						text3 = w2To4;
+						units = "четыре ";
+						word = w2To4;
 						break;
 					case 5:
-						text4 = "пять ";
+						units = "пять ";
 						break;
 					case 6:
-						text4 = "шесть ";
+						units = "шесть ";
 						break;
 					case 7:
-						text4 = "семь ";
+						units = "семь ";
 						break;
 					case 8:
-						text4 = "восемь ";
+						units = "восемь ";
 						break;
 					case 9:
-						text4 = "девять ";
+						units = "девять ";
 						break;
 				}
 			}
-			summa = text2 + text + text4 + text3.Trim() + " " + summa.Trim();
+			summa = hundreds + tens + units + word.Trim() + " " + summa.Trim();
 			return summa;
 		}
 
@@ -587,20 +581,20 @@ namespace Sydevia.ParkMaster.Common.Compat
 
 		public static string TimeToString(int seconds, FormatString format)
 		{
-			int num = seconds / 86400;
-			int num2 = seconds - num * 86400;
-			short num3 = (short)(num2 / 3600);
-			num2 -= num3 * 3600;
-			short num4 = (short)(num2 / 60);
-			short num5 = (short)(num2 - num4 * 60);
+			int days = seconds / 86400;
+			int rest = seconds - days * 86400;
+			short hours = (short)(rest / 3600);
+			rest -= hours * 3600;
+			short minutes = (short)(rest / 60);
+			short secs = (short)(rest - minutes * 60);
 			switch (format)
 			{
 				case FormatString.d_hhmmss:
-					return (num != 0) ? $"{num} {num3:D2}:{num4:D2}:{num5:D2}" : $"   {num3:D2}:{num4:D2}:{num5:D2}";
+					return (days != 0) ? $"{days} {hours:D2}:{minutes:D2}:{secs:D2}" : $"   {hours:D2}:{minutes:D2}:{secs:D2}";
 				case FormatString.hhmm:
-					return $"{num3:D2}:{num4:D2}";
+					return $"{hours:D2}:{minutes:D2}";
 				case FormatString.mmss:
-					return $"{num4:D2}:{num5:D2}";
+					return $"{minutes:D2}:{secs:D2}";
 				default:
 					return string.Empty;
 			}
@@ -610,7 +604,7 @@ namespace Sydevia.ParkMaster.Common.Compat
 		{
 			MemoryStream input = new MemoryStream(arr, 0, arr.Length);
 			CryptoStream cryptoStream = new CryptoStream(input, new TripleDESCryptoServiceProvider()
-				.CreateDecryptor(d1, d2), CryptoStreamMode.Read);
+				.CreateDecryptor(desKey, desIV), CryptoStreamMode.Read);
 			BinaryReader binaryReader = new BinaryReader(cryptoStream);
 			byte[] result = binaryReader.ReadBytes(count);
 			binaryReader.Close();

@@ -14,8 +14,8 @@ namespace Sydevia.ParkMaster.Common.Compat
 		public static byte[] Encrypt(byte[] data, string password)
 		{
 			SymmetricAlgorithm symmetricAlgorithm = Rijndael.Create();
-			byte[] array = new OpenNETCF.Security.Cryptography.PasswordDeriveBytes(password, null).GetBytes(16);
-			ICryptoTransform transform = symmetricAlgorithm.CreateEncryptor(array, new byte[16]);
+			byte[] key = new OpenNETCF.Security.Cryptography.PasswordDeriveBytes(password, null).GetBytes(16);
+			ICryptoTransform transform = symmetricAlgorithm.CreateEncryptor(key, new byte[16]);
 			MemoryStream memoryStream = new MemoryStream();
 			CryptoStream cryptoStream = new CryptoStream(memoryStream, transform, CryptoStreamMode.Write);
 			cryptoStream.Write(data, 0, data.Length);
@@ -45,8 +45,8 @@ namespace Sydevia.ParkMaster.Common.Compat
 		private static CryptoStream InternalDecrypt(byte[] data, string password)
 		{
 			SymmetricAlgorithm symmetricAlgorithm = Rijndael.Create();
-			byte[] array = new OpenNETCF.Security.Cryptography.PasswordDeriveBytes(password, null).GetBytes(16);
-			ICryptoTransform transform = symmetricAlgorithm.CreateDecryptor(array, new byte[16]);
+			byte[] key = new OpenNETCF.Security.Cryptography.PasswordDeriveBytes(password, null).GetBytes(16);
+			ICryptoTransform transform = symmetricAlgorithm.CreateDecryptor(key, new byte[16]);
 			MemoryStream stream = new MemoryStream(data);
 			return new CryptoStream(stream, transform, CryptoStreamMode.Read);
 		}

@@ -6,16 +6,12 @@ namespace Sydevia.ParkMaster.Common.Compat
 	{
 		public static string FormatDateTime(DateTime date)
 		{
-			string result = "";
-			result +=
-				date.Hour.ToString("D2") + ":" + date.Minute.ToString("D2") + ":" + date.Second.ToString("D2") + " " +
-					date.Day.ToString("D2") + "." + date.Month.ToString("D2") + "." + date.Year.ToString("D4");
-			return result;
+			return date.Hour.ToString("D2") + ":" + date.Minute.ToString("D2") + ":" + date.Second.ToString("D2") + " " +
+				date.Day.ToString("D2") + "." + date.Month.ToString("D2") + "." + date.Year.ToString("D4");
 		}
 
 		public static string GetTextDays(int count)
 		{
-			int val = count % 10;
 			switch (count % 100)
 			{
 				case 11:
@@ -24,7 +20,7 @@ namespace Sydevia.ParkMaster.Common.Compat
 				case 14:
 					return "дней";
 			}
-			switch (val)
+			switch (count % 10)
 			{
 				case 0:
 				case 5:
@@ -46,7 +42,6 @@ namespace Sydevia.ParkMaster.Common.Compat
 
 		public static string GetTextHours(int count)
 		{
-			int val = count % 10;
 			switch (count % 100)
 			{
 				case 11:
@@ -55,7 +50,7 @@ namespace Sydevia.ParkMaster.Common.Compat
 				case 14:
 					return "часов";
 			}
-			switch (val)
+			switch (count % 10)
 			{
 				case 0:
 				case 5:
@@ -77,7 +72,6 @@ namespace Sydevia.ParkMaster.Common.Compat
 
 		public static string GetTextMins(int count)
 		{
-			int val = count % 10;
 			switch (count % 100)
 			{
 				case 11:
@@ -86,7 +80,7 @@ namespace Sydevia.ParkMaster.Common.Compat
 				case 14:
 					return "минут";
 			}
-			switch (val)
+			switch (count % 10)
 			{
 				case 0:
 				case 5:

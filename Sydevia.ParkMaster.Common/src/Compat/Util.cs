@@ -21,7 +21,7 @@ namespace Sydevia.ParkMaster.Common.Compat
 		}
 
 		public static DateTime String2DateTime(string datetime, CultureInfo culture)
-	{
+		{
 			if (string.IsNullOrEmpty(datetime))
 			{
 				return NO_DATE;
@@ -54,49 +54,40 @@ namespace Sydevia.ParkMaster.Common.Compat
 
 		public static byte CRC8(byte[] buffer)
 		{
-			byte b = 222;
-			byte[] array = buffer;
-			foreach (byte b2 in array)
+			byte crc = 222;
+			foreach (byte value in buffer)
 			{
-				b ^= b2;
+				crc ^= value;
 				for (int j = 0; j < 8; j++)
 				{
-					if ((b & 0x80) != 0)
+					if ((crc & 0x80) != 0)
 					{
-						b = (byte)((b << 1) ^ 0x31);
+						crc = (byte)((crc << 1) ^ 0x31);
 					}
 					else
 					{
-						b <<= 1;
+						crc <<= 1;
 					}
 				}
 			}
-			return b;
+			return crc;
 		}
 
 		public static byte BitArrayToByte(BitArray ba)
 		{
-			byte b = 0;
-			byte b2 = 0;
-			byte b3 = 1;
-			while (b2 < 8)
+			byte result = 0;
+			byte index = 0;
+			byte bit = 1;
+			while (index < 8)
 			{
-				byte b4 = b;
-				bool value = ba.Get(b2);
-				int val;
-				if (!value)
+				if (ba.Get(index))
 				{
-					val = 0;
+					result += bit;
 				}
-				else
-				{
-					val = b3;
-				}
-				b = (byte)((uint)b4 + val);
-				b2++;
-				b3 *= 2;
+				index++;
+				bit *= 2;
 			}
-			return b;
+			return result;
 		}
 	}
 }

@@ -83,7 +83,6 @@ namespace Sydevia.ParkMaster.Common.Components
 
 		public static string ShowBox(string header)
 		{
-
 			using (MyInputBox myInputBox = new MyInputBox())
 			{
 				myInputBox.Text = header;
