@@ -515,7 +515,6 @@ namespace Sydevia.Devices.CrossBoardLib
                     Array.Copy(BitConverter.GetBytes(tableRow), 0, write_data, 1, 2);
                     Array.Copy(written_value, 0, write_data, 4, written_value.Length);
 
-                    answer = null;
                     if (_DoCommand(cmdWriteFieldInfo, write_data, out answer))
                     {
                         _LastResult = true;
@@ -626,7 +625,7 @@ namespace Sydevia.Devices.CrossBoardLib
                     // written afterwards. The registry is touched only if the board accepted the
                     // command.
                     DeleteCurrentSettings();
-                    DeviceAddress = (Int32)adr;
+                    DeviceAddress = adr;
                     SaveCurrentSettings();
                     _LastResult = true;
                 }

@@ -21,7 +21,7 @@ namespace Sydevia.Devices.ShareCOMAccessService
                 {
                     System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
                     System.IO.MemoryStream ms = new System.IO.MemoryStream(_ret);
-                    return (object)formatter.Deserialize(ms);
+                    return formatter.Deserialize(ms);
                 }
                 return null;
             }

@@ -70,29 +70,29 @@ namespace Sydevia.Devices.ShareCOMAccessService
         {
             OperationResult result = null;
             
-                QueryCommand _qUery = new QueryCommand();
+                QueryCommand _query = new QueryCommand();
                 if (drv != null)
                 {
-                    _qUery.driver = drv;
-                    _qUery.QGuid = Guid.NewGuid();
-                    _qUery._params = _params;
-                    _qUery.command = op;
-                    _qUery._event = new AutoResetEvent(false);
+                    _query.driver = drv;
+                    _query.QGuid = Guid.NewGuid();
+                    _query._params = _params;
+                    _query.command = op;
+                    _query._event = new AutoResetEvent(false);
 
 
                     lock (_locker)
                     {
-                        q_queries.Enqueue(_qUery);
+                        q_queries.Enqueue(_query);
                     }
 
-                    if (_qUery._event.WaitOne(30000))
+                    if (_query._event.WaitOne(30000))
                     {
                         lock (_locker)
                         {
-                            results.TryGetValue(_qUery.QGuid, out result);
-                            results.Remove(_qUery.QGuid);
+                            results.TryGetValue(_query.QGuid, out result);
+                            results.Remove(_query.QGuid);
                         }
-                        _qUery._event.Close();
+                        _query._event.Close();
                     }
                 }
             

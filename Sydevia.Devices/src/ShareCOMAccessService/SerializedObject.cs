@@ -26,8 +26,7 @@ namespace Sydevia.Devices.ShareCOMAccessService
                     System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
                     formatter.Binder = new ParamsBinder();
                     System.IO.MemoryStream ms = new System.IO.MemoryStream(_data);
-                    return (object)formatter.Deserialize(ms);
-                    
+                    return formatter.Deserialize(ms);
                 }
                 return null;
             }

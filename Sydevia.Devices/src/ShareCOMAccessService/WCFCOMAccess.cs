@@ -254,8 +254,7 @@ namespace Sydevia.Devices.ShareCOMAccessService
                         PipeLine.Driver d_driver = new PipeLine.Driver();
                         d_driver.Drv = dev;
                         d_driver.type = type;
-                        OperationResult res = null;
-                        res = _pipe.DoOperation(d_driver, "Test", null);
+                        OperationResult res = _pipe.DoOperation(d_driver, "Test", null);
                         return (res != null && res.Ret_Value != null) ? (bool)res.Ret_Value : false;
                     }
 
